@@ -43,7 +43,9 @@ public static class Program
                     case "player2": game.SecondaryPlayer = Player("player2", At()); break;
                     case "enemy":
                         var enemy = Body("enemy " + (Bodies.Count + 1), At(), 1);
-                        enemy.AddComponent<HealthHaver>().IsBoss = words.Length > 3 && words[3] == "boss";
+                        var health = enemy.AddComponent<HealthHaver>();
+                        health.IsBoss = words.Length > 3 && words[3] == "boss";
+                        health.health = health.IsBoss ? 1000 : 100;
                         enemy.AddComponent<BehaviorSpeculator>();
                         enemy.AddComponent<AIActor>();
                         break;
@@ -63,7 +65,7 @@ public static class Program
                     default: throw new FormatException();
                 }
             }
-            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is NullReferenceException)
+            catch (Exception)
             {
                 Console.WriteLine($"line {n + 1} not read: {lines[n]}");
             }
@@ -115,9 +117,9 @@ public static class Program
             var line = $"  {o.name}: " + (o ? $"at {o.GetComponent<SpeculativeRigidbody>().UnitCenter}" : "gone");
             if (o && o.GetComponent<HealthHaver>() is HealthHaver h) line += $", health {h.health}" + (h.IsVulnerable ? "" : ", invulnerable");
             if (o && o.GetComponent<MajorBreakable>() is MajorBreakable b) line += $", health {b.HitPoints}";
-            if (o && o.GetComponent<BehaviorSpeculator>() is BehaviorSpeculator s && s.IsStunned) line += ", stunned";
+            if (o && o.GetComponent<BehaviorSpeculator>()?.IsStunned == true) line += ", stunned";
             if (o && o.GetComponent<PlayerController>() is PlayerController p)
-                line += (p.InputOverrides.Count > 0 ? $", input overridden by {string.Join(",", p.InputOverrides)}" : "") + (p.ImmuneToPits.Value ? ", pit-immune" : "");
+                line += string.Concat(p.InputOverrides.Select(i => ", input overridden by " + i)) + (p.ImmuneToPits.Value ? ", pit-immune" : "");
             Console.WriteLine(line);
         }
         foreach (var m in DeadlyDeadlyGoopManager.Managers.Values.Where(m => m.Cells.Count > 0)) Console.WriteLine($"  goop {m.goopDefinition.baseColor32}: {m.Cells.Count} wet cells");

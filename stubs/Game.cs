@@ -320,19 +320,13 @@ public class PhysicsEngine
             if (projectile) projectile.Hit(other);
             return true;
         }
-        var low = IntVector2.Floor(to);
-        var high = IntVector2.Floor(to + body.Size - new Vector2(1e-3f, 1e-3f));
-        for (int x = low.x; x <= high.x; x++)
+        foreach (var wall in Walls.Where(w => Overlap(to, body.Size, new Vector2(w.x, w.y), Vector2.one)))
         {
-            for (int y = low.y; y <= high.y; y++)
-            {
-                if (!body || !Walls.Contains(new IntVector2(x, y))) continue;
-                SkipCollision = false;
-                body.OnPreTileCollision?.Invoke(body, body.HitboxPixelCollider, new Tile { Position = new IntVector2(x, y) }, null);
-                if (SkipCollision) continue;
-                if (projectile) projectile.Die();
-                return true;
-            }
+            SkipCollision = false;
+            body.OnPreTileCollision?.Invoke(body, body.HitboxPixelCollider, new Tile { Position = wall }, null);
+            if (SkipCollision) continue;
+            if (projectile) projectile.Die();
+            return true;
         }
         return false;
     }

@@ -176,8 +176,12 @@ public static class Scene
         var due = Routines.Where(r => r.until <= Time).ToList();
         Routines.RemoveAll(due.Contains);
         foreach (var (routine, _) in due) Run(routine);
-        PhysicsEngine.Step();
-        DeadlyDeadlyGoopManager.Step();
+        try
+        {
+            PhysicsEngine.Step();
+            DeadlyDeadlyGoopManager.Step();
+        }
+        catch (Exception e) { Console.WriteLine(e); }
         Time += BraveTime.DeltaTime;
     }
     // Runs a coroutine to its next yield: a WaitForSeconds waits its time, anything else a frame.

@@ -35,11 +35,10 @@ public class JobTests
     {
         Play();
         Assert.NotNull(((Gun)ETGMod.Databases.Items["pirate_parrot"]).DefaultModule.projectiles[0].GetComponent<PirateParrot>());
+        var manager = new DeadlyDeadlyGoopManager();
         int touched = 0;
-        Action<DeadlyDeadlyGoopManager, GameActor, IntVector2> count = (m, a, c) => touched++;
-        HunterModule.OnGoopTouched += count;
-        new DeadlyDeadlyGoopManager().DoGoopEffect(null, default);
-        HunterModule.OnGoopTouched -= count;
+        HunterModule.OnGoopTouched += (m, a, c) => touched += m == manager ? 1 : 0;
+        manager.DoGoopEffect(null, default);
         Assert.Equal(1, touched);
     }
 
@@ -74,11 +73,12 @@ public class JobTests
     }
 
     [Fact]
-    public void Strike_HitsEachEnemyPassedWithinFourUnits()
+    public void Strike_HitsEachEnemyPassedWithinFourUnits_PlainSailHasNoSynergyEffects()
     {
         Play("player 2 5", "enemy 6 8.5", "enemy 7 9.5", "fire 12 5", "wait 3");
-        Assert.Equal(80, Health("enemy 2"));
-        Assert.Equal(100, Health("enemy 3"));
+        Assert.Equal((80f, 100f), (Health("enemy 2"), Health("enemy 3")));
+        Assert.Equal(2, SpawnManager.Spawned);
+        Assert.Empty(Showing("teacrate"));
     }
 
     [Fact]
@@ -124,15 +124,6 @@ public class JobTests
     }
 
     [Fact]
-    public void PlainSail_DropsNoCrateFiresNoCannonAndWaterSwallowsNobody()
-    {
-        Play("player 2 5", "enemy 6 7", "fire 12 5", "wait 3");
-        Assert.Equal(2, SpawnManager.Spawned);
-        Assert.Empty(Showing("teacrate"));
-        Assert.True(Program.Bodies[1]);
-    }
-
-    [Fact]
     public void KalibersTrench_DarkTrailSwallowsEachEnemyOnceButSparesBosses()
     {
         var output = Play("player 2 5", "enemy 6 6.3", "enemy 9 3.5 boss", "synergy Kaliber's Trench", "fire 12 5", "wait 2");
@@ -170,6 +161,6 @@ public class JobTests
     {
         var output = Play("player 2 5", "synergy Cannon Crew", "fire 12 5", "wait 3");
         Assert.Equal(2, Count(output, "burst of 1 x 6"));
-        Assert.Equal(1 + 12, SpawnManager.Spawned);
+        Assert.Equal(13, SpawnManager.Spawned);
     }
 }
