@@ -31,14 +31,7 @@ public static class ETGMod
         public PickupObject this[int id] => byId.TryGetValue(id, out var item) ? item : byId[id] = GameGun(id);
         public PickupObject this[string consoleName] => byName.GetValueOrDefault(consoleName);
 
-        public Gun NewGun(string gunName, string gunNameShort)
-        {
-            var o = new GameObject(gunNameShort);
-            FakePrefab.MarkAsFakePrefab(o);
-            UnityEngine.Object.DontDestroyOnLoad(o);
-            o.SetActive(false);
-            return o.AddComponent<Gun>();
-        }
+        public Gun NewGun(string gunName, string gunNameShort) => Prefab(gunNameShort).AddComponent<Gun>();
         public int Add(PickupObject item)
         {
             item.PickupObjectId = 10000 + byName.Count;
@@ -48,7 +41,7 @@ public static class ETGMod
 
         static Gun GameGun(int id)
         {
-            var gun = new ItemDB().NewGun("gun " + id, "gun_" + id);
+            var gun = Prefab("gun_" + id).AddComponent<Gun>();
             gun.PickupObjectId = id;
             gun.DefaultModule.projectiles.Add(GameProjectile("projectile " + id));
             gun.DefaultModule.chargeProjectiles.Add(new ProjectileModule.ChargeProjectile { Projectile = GameProjectile("charge projectile " + id) });
@@ -56,16 +49,22 @@ public static class ETGMod
         }
         static Projectile GameProjectile(string name)
         {
-            var o = new GameObject(name);
+            var o = Prefab(name);
             o.AddComponent<SpeculativeRigidbody>().PixelColliders.Add(new PixelCollider { ManualWidth = 8, ManualHeight = 8 });
             var sprite = o.AddComponent<tk2dSprite>();
             sprite.size = new Vector2(0.5f, 0.5f);
             sprite.spriteName = name;
             o.AddComponent<ExplosiveModifier>();
+            return o.AddComponent<Projectile>();
+        }
+        // An inactive fake prefab that outlives a scene load, as items are.
+        static GameObject Prefab(string name)
+        {
+            var o = new GameObject(name);
             FakePrefab.MarkAsFakePrefab(o);
             UnityEngine.Object.DontDestroyOnLoad(o);
             o.SetActive(false);
-            return o.AddComponent<Projectile>();
+            return o;
         }
     }
 }

@@ -372,11 +372,12 @@ public class DeadlyDeadlyGoopManager
     // Dries expired cells, then calls DoGoopEffect for each live actor standing on a wet cell.
     internal static void Step()
     {
+        var actors = UnityEngine.Object.FindObjectsOfType<GameActor>();
         foreach (var m in Managers.Values.ToList())
         {
             foreach (var cell in m.Cells.Where(c => c.Value <= Scene.Time).ToList()) m.Cells.Remove(cell.Key);
-            foreach (var actor in UnityEngine.Object.FindObjectsOfType<GameActor>())
-                if (actor && m.Cells.ContainsKey(IntVector2.Floor(actor.CenterPosition))) m.DoGoopEffect(actor, IntVector2.Floor(actor.CenterPosition));
+            foreach (var actor in actors.Where(a => a))
+                if (m.Cells.ContainsKey(IntVector2.Floor(actor.CenterPosition))) m.DoGoopEffect(actor, IntVector2.Floor(actor.CenterPosition));
         }
     }
 }
