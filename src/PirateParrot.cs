@@ -101,16 +101,18 @@ namespace Mod
                         goop = UnityEngine.Object.Instantiate(goop);
                         goop.baseColor32 = new Color32(30, 0, 255, 255);
                         goop.lifespan *= 2;
-                        // Subscribes for each projectile that lands with the synergy, and nothing
-                        // here removes the handler.
+                        // Subscribes for each projectile that lands with the synergy; DrainTheTrench
+                        // removes the handler once the trail, laid over 0.5 seconds, has dried.
                         HunterPirateMod.HunterModule.OnGoopTouched += ReleaseTheKracken;
+                        ETGMod.StartGlobalCoroutine(DrainTheTrench(goop.lifespan + 0.5f));
                         this.DarkGoopDefinition = DeadlyDeadlyGoopManager.GetGoopManagerForGoopType(goop);
                         manager = this.DarkGoopDefinition;
                     }
                     manager.TimedAddGoopLine(owner.CenterPosition, point, 3.5f, 0.5f);
                     // Sail length is the distance from the player's sprite centre to the impact
-                    // point, less 1.5 so the ship stops short of the landing spot.
-                    this.dashDistance = Vector2.Distance(point, origin.sprite.WorldCenter) - 1.5f;
+                    // point, less 1.5 so the ship stops short of the landing spot, and no less than
+                    // zero so a near landing never sails away from it.
+                    this.dashDistance = Mathf.Max(0f, Vector2.Distance(point, origin.sprite.WorldCenter) - 1.5f);
                     this.Effect(owner, point);
                 }
             }
@@ -134,6 +136,11 @@ namespace Mod
                     Execute(target);
                 }
             }
+        }
+        private IEnumerator DrainTheTrench(float lifespan)
+        {
+            yield return new WaitForSeconds(lifespan);
+            HunterPirateMod.HunterModule.OnGoopTouched -= ReleaseTheKracken;
         }
         private void Execute(AIActor ai)
         {

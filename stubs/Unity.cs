@@ -263,6 +263,7 @@ public static class Mathf
 {
     public static float Clamp(float value, float min, float max) => Math.Clamp(value, min, max);
     public static float Min(float a, float b) => Math.Min(a, b);
+    public static float Max(float a, float b) => Math.Max(a, b);
 }
 
 public static class Random

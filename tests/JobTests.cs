@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using HunterPirateMod;
 using Mod;
 using UnityEngine;
@@ -112,7 +113,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Faults_FailureWhileLandingIsLogged_ShotOnOwnCentreStartsNoSail()
+    public void Faults_FailureWhileLandingIsLogged_ShotOnOwnCentreStartsNoSail_NearShotNeverSailsAway()
     {
         Play("player 2 5", "enemy 2 9", "wait 0.1");
         Program.Fire(Program.Bodies[1].GetComponent<AIActor>(), new Vector2(6, 9));
@@ -121,6 +122,8 @@ public class JobTests
         Assert.NotEmpty(DeadlyDeadlyGoopManager.Managers.Values.Single().Cells);
         Assert.Equal(0, AkSoundEngine.Posted.Count);
         Assert.Equal(new Vector2(2, 5), P1.CenterPosition);
+        Play("player 2 5", "fire 3 5", "wait 1");
+        Near(new Vector2(2, 5), P1);
     }
 
     [Fact]
@@ -135,6 +138,10 @@ public class JobTests
         Assert.False(Program.Bodies[1]);
         Assert.True(Program.Bodies[2]);
         Assert.Equal(1, Count(output, "2 stunned"));
+        // Once the trail has dried, its handler is gone.
+        Wait(9);
+        var touched = (Delegate)typeof(HunterModule).GetField("OnGoopTouched", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        Assert.DoesNotContain(touched?.GetInvocationList() ?? [], d => d.Target is PirateParrot);
     }
 
     [Fact]
