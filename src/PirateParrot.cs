@@ -26,11 +26,11 @@ namespace Mod
             if (ParrotPrefab == null) { BuildParrotPrefab(); }
             if (CratePrefab == null) { BuildCratePrefab(); }
             ExtantParrot = Instantiate(ParrotPrefab, gameObject.transform);
-            PlayerController owner = (gameObject.GetComponent<Projectile>().Owner as PlayerController);
+            PlayerController owner = gameObject.GetComponent<Projectile>().Owner as PlayerController;
             gun = owner.CurrentGun;
             ExtantParrot.GetComponent<tk2dSpriteAnimator>().Play("idle");
             // Faces the parrot the way the gun points; angles beyond ±90 degrees aim left.
-            if (owner.CurrentGun.CurrentAngle > 90 || owner.CurrentGun.CurrentAngle < (-90))
+            if (owner.CurrentGun.CurrentAngle > 90 || owner.CurrentGun.CurrentAngle < -90)
             {
                 ExtantParrot.GetComponent<tk2dSprite>().sprite.FlipY = true;
             }
@@ -82,12 +82,11 @@ namespace Mod
                 // any failure is logged rather than thrown into the destruction event.
                 if (this.gameObject.GetComponent<Projectile>().Owner != null && this.gameObject.GetComponent<Projectile>().Owner.sprite != null)
                 {
-                    PlayerController owner = (this.gameObject.GetComponent<Projectile>().Owner as PlayerController);
+                    PlayerController owner = this.gameObject.GetComponent<Projectile>().Owner as PlayerController;
                     AssetBundle assetBundle = ResourceManager.LoadAssetBundle("shared_auto_001");
                     GoopDefinition goop = assetBundle.LoadAsset<GoopDefinition>("assets/data/goops/water goop.asset");
                     DeadlyDeadlyGoopManager manager = DeadlyDeadlyGoopManager.GetGoopManagerForGoopType(goop);
                     this.gun = owner.CurrentGun;
-                    PlayerController origin = owner;
                     Vector2 point = projectile.specRigidbody.UnitCenter;
                     // With this synergy the water trail is a recoloured copy with double lifespan
                     // and its own goop manager, so ReleaseTheKracken can tell its goop apart from
@@ -112,13 +111,13 @@ namespace Mod
                     // Sail length is the distance from the player's sprite centre to the impact
                     // point, less 1.5 so the ship stops short of the landing spot, and no less than
                     // zero so a near landing never sails away from it.
-                    this.dashDistance = Mathf.Max(0f, Vector2.Distance(point, origin.sprite.WorldCenter) - 1.5f);
+                    this.dashDistance = Mathf.Max(0f, Vector2.Distance(point, owner.sprite.WorldCenter) - 1.5f);
                     this.Effect(owner, point);
                 }
             }
             catch (Exception e)
             {
-                HunterPirateMod.HunterModule.Log($"{e.ToString()} {e.Message} {e.Source} {e.TargetSite}", "#FFFFFF");
+                HunterPirateMod.HunterModule.Log($"{e} {e.Message} {e.Source} {e.TargetSite}", "#FFFFFF");
             }
         }
         private void ReleaseTheKracken(DeadlyDeadlyGoopManager arg1, GameActor arg2, IntVector2 arg3)
@@ -177,8 +176,7 @@ namespace Mod
                     Vector2 dir = target - user.specRigidbody.UnitCenter;
                     // A zero direction cannot be normalised, so no dash starts when the impact is
                     // exactly at the player's centre.
-                    bool flag2 = dir.x == 0f && dir.y == 0f;
-                    if (!flag2)
+                    if (dir.x != 0f || dir.y != 0f)
                     {
                         ETGMod.StartGlobalCoroutine(this.HandleDash(user, dir));
                     }
@@ -189,8 +187,7 @@ namespace Mod
                 if (!secondaryplayer_isDashing)
                 {
                     Vector2 dir2 = target - user.specRigidbody.UnitCenter;
-                    bool flag3 = dir2.x == 0f && dir2.y == 0f;
-                    if (!flag3)
+                    if (dir2.x != 0f || dir2.y != 0f)
                     {
                         ETGMod.StartGlobalCoroutine(this.HandleDash(user, dir2));
                     }
@@ -258,7 +255,7 @@ namespace Mod
             // skipping collisions and breaking objects.
             specRigidbody.OnPreRigidbodyCollision += this.PreCollision;
             specRigidbody.OnPreTileCollision += this.PreTileCollision;
-            float duration = Mathf.Clamp((dashDistance / dashSpeed), 0.1f, 10f);
+            float duration = Mathf.Clamp(dashDistance / dashSpeed, 0.1f, 10f);
             float elapsed = 0;
             // The sail runs until the time budget is used or a tile or door collision sets
             // doorcollide. Example: dashDistance 20 at dashSpeed 10 gives 2 seconds; any result is
@@ -315,7 +312,6 @@ namespace Mod
             // user.
             Exploder.Explode(user.transform.position, boomer.explosionData, Vector2.zero, null, false, CoreDamageTypes.None, false);
             playerHitbox.CollisionLayerCollidableOverride &= ~CollisionMask.LayerToMask(CollisionLayer.EnemyCollider);
-            SpeculativeRigidbody specRigidbody2 = user.specRigidbody;
             specRigidbody.OnPreRigidbodyCollision -= this.PreCollision;
             specRigidbody.OnPreTileCollision -= this.PreTileCollision;
             user.FallingProhibited = false;
@@ -406,7 +402,7 @@ namespace Mod
                 GameManager.Instance.StartCoroutine(TeaCold());
                 // The crate drops one unit behind the player along the sail direction with a
                 // random vertical offset of up to one unit.
-                GameObject beep = UnityEngine.Object.Instantiate<GameObject>(CratePrefab, new Vector2(user.CenterPosition.x - dir.normalized.x, user.CenterPosition.y + UnityEngine.Random.Range(-1f, 1f)), Quaternion.identity);
+                UnityEngine.Object.Instantiate<GameObject>(CratePrefab, new Vector2(user.CenterPosition.x - dir.normalized.x, user.CenterPosition.y + UnityEngine.Random.Range(-1f, 1f)), Quaternion.identity);
             }
             if (HunterPirateMod.SynergyChecker.PlayerHasActiveSynergy(user, "Cannon Crew") && !CannonCooldown)
             {
