@@ -22,7 +22,7 @@ namespace Mod
             this.gameObject.GetComponent<Projectile>().OnDestruction += this.ProcessProjectile;
             // Prefabs are built lazily once and shared through static fields by every instance.
             if (SplashyPrefab == null) { BuildSplashyPrefab(); }
-            if (Prefab == null) { BuildShipPrefab(); }
+            if (ShipPrefab == null) { BuildShipPrefab(); }
             if (ParrotPrefab == null) { BuildParrotPrefab(); }
             if (CratePrefab == null) { BuildCratePrefab(); }
             ExtantParrot = Instantiate(ParrotPrefab, gameObject.transform);
@@ -41,7 +41,7 @@ namespace Mod
             UnityEngine.Object.DontDestroyOnLoad(shippy);
             FakePrefab.MarkAsFakePrefab(shippy);
             shippy.SetActive(false);
-            PirateParrot.Prefab = shippy;
+            PirateParrot.ShipPrefab = shippy;
         }
 
         public static void BuildSplashyPrefab()
@@ -104,8 +104,8 @@ namespace Mod
                         // removes the handler once the trail, laid over 0.5 seconds, has dried.
                         HunterPirateMod.HunterModule.OnGoopTouched += ReleaseTheKracken;
                         ETGMod.StartGlobalCoroutine(DrainTheTrench(goop.lifespan + 0.5f));
-                        this.DarkGoopDefinition = DeadlyDeadlyGoopManager.GetGoopManagerForGoopType(goop);
-                        manager = this.DarkGoopDefinition;
+                        this.DarkGoopManager = DeadlyDeadlyGoopManager.GetGoopManagerForGoopType(goop);
+                        manager = this.DarkGoopManager;
                     }
                     manager.TimedAddGoopLine(owner.CenterPosition, point, 3.5f, 0.5f);
                     // Sail length is the distance from the player's sprite centre to the impact
@@ -120,17 +120,17 @@ namespace Mod
                 HunterPirateMod.HunterModule.Log($"{e} {e.Message} {e.Source} {e.TargetSite}", "#FFFFFF");
             }
         }
-        private void ReleaseTheKracken(DeadlyDeadlyGoopManager arg1, GameActor arg2, IntVector2 arg3)
+        private void ReleaseTheKracken(DeadlyDeadlyGoopManager manager, GameActor actor, IntVector2 goopPosition)
         {
             // Only goop laid by this projectile's own manager counts; other goop touches are
             // ignored.
-            if (arg1 == this.DarkGoopDefinition)
+            if (manager == this.DarkGoopManager)
             {
                 // Bosses are excluded, and the Swallowed list makes sure each enemy is taken only
                 // once.
-                if (arg2 is AIActor && arg2 != null && !arg2.healthHaver.IsBoss && !Swallowed.Contains(arg2 as AIActor))
+                if (actor is AIActor && actor != null && !actor.healthHaver.IsBoss && !Swallowed.Contains(actor as AIActor))
                 {
-                    AIActor target = arg2 as AIActor;
+                    AIActor target = actor as AIActor;
                     Swallowed.Add(target);
                     Execute(target);
                 }
@@ -206,12 +206,12 @@ namespace Mod
                 secondaryplayer_isDashing = true;
             }
             this.EnemiesPassedBy = new List<AIActor>();
-            string acoll = "pirateship" + Guid.NewGuid().ToString();
+            string overrideKey = "pirateship" + Guid.NewGuid().ToString();
             // The override key carries a fresh GUID so overlapping dashes each add and later
             // remove only their own pit immunity; it is removed 2.3 seconds after the dash ends,
             // not with the other restores.
-            user.ImmuneToPits.SetOverride(acoll, true, null);
-            GameObject ship = UnityEngine.Object.Instantiate<GameObject>(PirateParrot.Prefab, user.transform);
+            user.ImmuneToPits.SetOverride(overrideKey, true, null);
+            GameObject ship = UnityEngine.Object.Instantiate<GameObject>(PirateParrot.ShipPrefab, user.transform);
             ship.GetComponent<tk2dSprite>().renderer.enabled = false;
             GameObject splashes = UnityEngine.Object.Instantiate<GameObject>(PirateParrot.SplashyPrefab, ship.transform);
             if (gun.CurrentAngle > 90 || gun.CurrentAngle < -90)
@@ -334,7 +334,7 @@ namespace Mod
             // can already refill EnemiesPassedBy while it runs.
             GameManager.Instance.StartCoroutine(Eatem(user));
             yield return new WaitForSeconds(2.3f);
-            user.ImmuneToPits.RemoveOverride(acoll);
+            user.ImmuneToPits.RemoveOverride(overrideKey);
         }
         private IEnumerator SeaSounds()
         {
@@ -368,8 +368,8 @@ namespace Mod
             {
                 if (EnemiesPassedBy[i] != null)
                 {
-                    Projectile projectile2 = ((Gun)ETGMod.Databases.Items[359]).DefaultModule.chargeProjectiles[0].Projectile;
-                    GameObject f = SpawnManager.SpawnProjectile(projectile2.gameObject, EnemiesPassedBy[i].specRigidbody.UnitCenter, Quaternion.identity, true);
+                    Projectile projectile = ((Gun)ETGMod.Databases.Items[359]).DefaultModule.chargeProjectiles[0].Projectile;
+                    GameObject f = SpawnManager.SpawnProjectile(projectile.gameObject, EnemiesPassedBy[i].specRigidbody.UnitCenter, Quaternion.identity, true);
                     Projectile component = f.GetComponent<Projectile>();
                     if (component != null)
                     {
@@ -407,13 +407,13 @@ namespace Mod
             if (HunterPirateMod.SynergyChecker.PlayerHasActiveSynergy(user, "Cannon Crew") && !CannonCooldown)
             {
                 CannonCooldown = true;
-                GameManager.Instance.StartCoroutine(CannonFire());
+                GameManager.Instance.StartCoroutine(CannonCold());
                 RadialBurstSettings.SpiralWaves = false;
                 RadialBurstSettings.NumberWaves = 1;
                 RadialBurstSettings.MaxToSpawnPerWave = 6;
-                Projectile projectile2 = ((Gun)ETGMod.Databases.Items[675]).DefaultModule.projectiles[0];
+                Projectile projectile = ((Gun)ETGMod.Databases.Items[675]).DefaultModule.projectiles[0];
                 RadialBurstSettings.ProjectileInterface.UseCurrentGunProjectile = false;
-                RadialBurstSettings.ProjectileInterface.SpecifiedProjectile = projectile2;
+                RadialBurstSettings.ProjectileInterface.SpecifiedProjectile = projectile;
                 RadialBurstSettings.DoBurst(user, user.sprite.WorldBottomCenter, null);
             }
         }
@@ -422,7 +422,7 @@ namespace Mod
             yield return new WaitForSeconds(0.15f);
             TeaCooldown = false;
         }
-        private IEnumerator CannonFire()
+        private IEnumerator CannonCold()
         {
             yield return new WaitForSeconds(0.6f);
             CannonCooldown = false;
@@ -446,7 +446,7 @@ namespace Mod
                 myRigidbody.knockbackDoer.ApplyKnockback(Vector2Extensions.Rotate(myRigidbody.Velocity, 180), 30, false);
             }
         }
-        public static GameObject Prefab;
+        public static GameObject ShipPrefab;
         public static GameObject SplashyPrefab;
         private Gun gun;
         public static GameObject ParrotPrefab;
@@ -460,7 +460,7 @@ namespace Mod
         private bool CannonCooldown;
         public RadialBurstInterface RadialBurstSettings;
         private bool doorcollide;
-        private DeadlyDeadlyGoopManager DarkGoopDefinition;
+        private DeadlyDeadlyGoopManager DarkGoopManager;
         private GameObject TelefragVFXPrefab;
         private List<AIActor> Swallowed;
         private static bool secondaryplayer_isDashing;
@@ -499,9 +499,9 @@ namespace Mod
                 Destroy(gameObject.GetComponent<SpeculativeRigidbody>());
                 this.RadialBurstSettings.SpiralWaves = false;
                 this.RadialBurstSettings.NumberWaves = 2;
-                Projectile projectile2 = ((Gun)ETGMod.Databases.Items[620]).DefaultModule.chargeProjectiles[0].Projectile;
+                Projectile projectile = ((Gun)ETGMod.Databases.Items[620]).DefaultModule.chargeProjectiles[0].Projectile;
                 this.RadialBurstSettings.ProjectileInterface.UseCurrentGunProjectile = false;
-                this.RadialBurstSettings.ProjectileInterface.SpecifiedProjectile = projectile2;
+                this.RadialBurstSettings.ProjectileInterface.SpecifiedProjectile = projectile;
                 this.RadialBurstSettings.CustomPostProcessProjectile += TeaLeaves;
                 this.RadialBurstSettings.DoBurst(GameManager.Instance.PrimaryPlayer, this.Sprite.WorldCenter, null);
                 Projectile Boomprojectile = FakePrefab.Clone(((Gun)ETGMod.Databases.Items[129]).DefaultModule.projectiles[0].gameObject).GetComponent<Projectile>();
