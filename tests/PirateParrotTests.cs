@@ -11,7 +11,7 @@ using Xunit;
 
 // Scenes are played through the example, as its users do; the host's state is shared, so each
 // scene plays until every sail has ended.
-public class JobTests
+public class PirateParrotTests
 {
     static string Capture(Action run)
     {
